@@ -77,7 +77,7 @@ namespace SupremaDeviceConnector
                 {
                     BSAccessGroupEx group =
                              (BSAccessGroupEx)Marshal.PtrToStructure(
-                                 new System.IntPtr(buffer.ToInt32() + (i * Marshal.SizeOf(typeof(BSAccessGroupEx)))),
+                                 new System.IntPtr(buffer.ToInt64() + (i * Marshal.SizeOf(typeof(BSAccessGroupEx)))),
                              typeof(BSAccessGroupEx));
 
                     if (group.name == System.Text.Encoding.Unicode.GetBytes(ACCESS_GROUP_NAME))
@@ -429,11 +429,11 @@ namespace SupremaDeviceConnector
 
                 if (!enabled)
                 {
-                    user.disabled = (byte)0;
+                    user.disabled = (byte)1;
                 }
                 else
                 {
-                    user.disabled = (byte)1;
+                    user.disabled = (byte)0;
                 }
 
                 user.numOfFinger = (ushort)numberOfFingers;
@@ -585,7 +585,7 @@ namespace SupremaDeviceConnector
                 {
                     userStoreList[i] =
                              (BSUserHdrEx)Marshal.PtrToStructure(
-                                 new System.IntPtr(templateBuffer.ToInt32() + (i * Marshal.SizeOf(typeof(BSUserHdrEx)))),
+                                 new System.IntPtr(templateBuffer.ToInt64() + (i * Marshal.SizeOf(typeof(BSUserHdrEx)))),
                                  typeof(BSUserHdrEx));
 
                     finger = GetUserTemplates(userStoreList[i].ID, userStoreList[i].numOfFinger);
@@ -743,8 +743,8 @@ namespace SupremaDeviceConnector
                   userData.ID,
                   Encoding.ASCII.GetString(userData.name).Trim('\0'),
                   Encoding.ASCII.GetString(userData.password).Trim('\0'),
-                  (int)userData.securityLevel,
-                  true,
+                  userData.adminLevel == 240 ? 1 : 0,
+                  !Convert.ToBoolean(userData.disabled),
                   userData.cardID.ToString(),
                   finger,
                   true,
@@ -778,12 +778,20 @@ namespace SupremaDeviceConnector
                 string _firmwareVersion = string.Empty;
 
                 IntPtr info = Marshal.AllocHGlobal(Marshal.SizeOf(typeof (BSSysInfoConfig)));
+                int result = BSSDK.BS_ReadSysInfoConfig(_handle, info);
 
                 BSSysInfoConfig sysInfo = new BSSysInfoConfig();
 
                 sysInfo = (BSSysInfoConfig) Marshal.PtrToStructure(info, typeof (BSSysInfoConfig));
 
                 Marshal.FreeHGlobal(info);
+
+                if (result != 0)
+                {
+                    throw new Exception();
+                }
+
+                _firmwareVersion = Encoding.ASCII.GetString(sysInfo.firmwareVersion).Trim('\0');
 
                 return _firmwareVersion;
             }
@@ -827,7 +835,7 @@ namespace SupremaDeviceConnector
 
                 do
                 {
-                    IntPtr pointer = new IntPtr(templateBuffer.ToInt32() + (totalLogCount * Marshal.SizeOf(typeof(BSLogRecord))));
+                    IntPtr pointer = new IntPtr(templateBuffer.ToInt64() + (totalLogCount * Marshal.SizeOf(typeof(BSLogRecord))));
 
                     if (totalLogCount == 0)
                     {        
@@ -854,7 +862,7 @@ namespace SupremaDeviceConnector
                 {
                     BSLogRecord logData =
                                  (BSLogRecord)Marshal.PtrToStructure(
-                                     new System.IntPtr(templateBuffer.ToInt32() + (i * Marshal.SizeOf(typeof(BSLogRecord)))),
+                                     new System.IntPtr(templateBuffer.ToInt64() + (i * Marshal.SizeOf(typeof(BSLogRecord)))),
                                  typeof(BSLogRecord));
 
                     if (logData.userID > 0 && logData.userID < 2147483647)
