@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using Xunit;
 using Connector = SupremaDeviceConnector.SupremaDeviceConnector;
@@ -25,6 +27,30 @@ namespace SupremaDeviceConnectorTests
         public static byte[] Template(int length, int seed)
         {
             return Enumerable.Range(seed, length).Select(i => (byte)(i % 251)).ToArray();
+        }
+
+        public static void AssertUser(DataRow row, int id, string name, string password, int privilege, bool enabled,
+                                      string card, int customID, byte[] templates)
+        {
+            Assert.Equal(new object[] { id, name, password, privilege, enabled, card, customID },
+                         new[] { row["EnrollNumber"], row["Name"], row["Password"], row["Privilege"], row["Enabled"],
+                                 row["RFIDCardNumber"], row["CustomID"] });
+            DataTable fingers = (DataTable)row["FingerPrints"];
+            Assert.Equal(templates, fingers.Rows.Cast<DataRow>().SelectMany(finger => (byte[])finger["TemplateBytes"]));
+        }
+
+        public static DeviceConnections.DayScheduleBlockCollection Day(params int[] hours)
+        {
+            DeviceConnections.DayScheduleBlockCollection blocks = new DeviceConnections.DayScheduleBlockCollection();
+            for (int i = 0; i < hours.Length; i += 2)
+            {
+                blocks.Add(new DeviceConnections.DayScheduleBlock
+                {
+                    StartHour = DateTime.Today.AddHours(hours[i]),
+                    StopHour = DateTime.Today.AddHours(hours[i + 1]).AddMinutes(30)
+                });
+            }
+            return blocks;
         }
     }
 }
