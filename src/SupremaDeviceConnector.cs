@@ -108,6 +108,8 @@ namespace SupremaDeviceConnector
             group.groupID = 1;
             group.name = Encoding.Unicode.GetBytes(ACCESS_GROUP_NAME);
             group.numOfReader = 1;
+            group.readerID = new uint[32];
+            group.scheduleID = new int[32];
 
             group.readerID[0] = (uint)10053;
             group.readerID[1] = (uint)10054;
@@ -952,6 +954,12 @@ namespace SupremaDeviceConnector
             try
             {
                 int result = BSSDK.BS_RelayControlEx(_handle, 0, 0, false);
+
+                if (result != 0)
+                {
+                    throw new Exception();
+                }
+
                 delayTime.Start();
                 return true;
             }
@@ -1827,7 +1835,7 @@ namespace SupremaDeviceConnector
 
                 BEUserHdr user = (BEUserHdr)Marshal.PtrToStructure(userPointer, typeof(BEUserHdr));
 
-                user.accessGroupMask = 0x1000000;
+                user.accessGroupMask = 0xFFFFFF00 + (uint)userGroup;
 
                 Marshal.FreeHGlobal(userPointer);
 

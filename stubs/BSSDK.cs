@@ -79,16 +79,16 @@ namespace SupremaServer
     }
 
     [StructLayout(LayoutKind.Sequential)]
-    public class BSAccessGroupEx
+    public struct BSAccessGroupEx
     {
         public int groupID;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 22)]
         public byte[] name;
         public int numOfReader;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
-        public uint[] readerID = new uint[32];
+        public uint[] readerID;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
-        public int[] scheduleID = new int[32];
+        public int[] scheduleID;
     }
 
     [StructLayout(LayoutKind.Sequential)]

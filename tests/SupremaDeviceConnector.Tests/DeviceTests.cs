@@ -45,7 +45,9 @@ namespace SupremaDeviceConnectorTests
 
             Assert.True(terminal.DoorOpen);
             Assert.True(SpinWait.SpinUntil(() => !terminal.DoorOpen, 5000));
-            Assert.Empty(errors);
+            Assert.True(connector.Disconnect());
+            Assert.False(connector.UnlockDoor(300, 1));
+            Assert.Equal(new[] { "Error opening the door" }, errors);
         }
 
         [Fact]

@@ -47,9 +47,9 @@ namespace SupremaDeviceConnectorTests
             byte[] template = Host.Template(768, 3);
             connector.SetCompleteUserInfo(7, "Ana", 1234, true, 0, 555u, 1, template, 9, null);
 
-            Assert.True(connector.SetUserGroup(7, "1", 1));
+            Assert.True(connector.SetUserGroup(7, "2", 2));
 
-            Assert.Equal(0x1000000u, SupremaServer.BSSDK.GetTerminal("127.0.0.12").Users[7].accessGroupMask);
+            Assert.Equal(0xFFFFFF02u, SupremaServer.BSSDK.GetTerminal("127.0.0.12").Users[7].accessGroupMask);
             Host.AssertUser(connector.GetUserInfo(7).Rows[0], 7, "Ana", "1234", 0, true, "555", 9, template);
             Assert.Empty(errors);
         }
