@@ -111,8 +111,8 @@ namespace SupremaDeviceConnector
             group.readerID = new uint[32];
             group.scheduleID = new int[32];
 
-            group.readerID[0] = (uint)10053;
-            group.readerID[1] = (uint)10054;
+            group.readerID[0] = 10053;
+            group.readerID[1] = 10054;
 
             group.scheduleID[0] = 1;
             group.scheduleID[1] = 1;
@@ -431,11 +431,11 @@ namespace SupremaDeviceConnector
 
                 if (!enabled)
                 {
-                    user.disabled = (byte)1;
+                    user.disabled = 1;
                 }
                 else
                 {
-                    user.disabled = (byte)0;
+                    user.disabled = 0;
                 }
 
                 user.numOfFinger = (ushort)numberOfFingers;
@@ -555,7 +555,7 @@ namespace SupremaDeviceConnector
 
             try
             {
-                DataTable user = (DataTable)AccessUtils.AccessUtils.GenerateUserInformationTable();
+                DataTable user = AccessUtils.AccessUtils.GenerateUserInformationTable();
 
                 DataTable finger = new DataTable();
 
@@ -653,7 +653,7 @@ namespace SupremaDeviceConnector
 
         private DataTable GetUserTemplates(uint ID, UInt16 numberOfFingers)
         {
-            DataTable finger = (DataTable)AccessUtils.AccessUtils.GenerateFingerTable();
+            DataTable finger = AccessUtils.AccessUtils.GenerateFingerTable();
 
             byte[] templates = new byte[TEMPLATE_SIZE * NUMBER_OF_SCANS * numberOfFingers ];
 
@@ -1708,7 +1708,7 @@ namespace SupremaDeviceConnector
 
                     for (int i = 0; i < dayScheduleBlocks.Count; i++)
                     {
-                        dayScheduleBlock = (DeviceConnections.DayScheduleBlock)dayScheduleBlocks[i];
+                        dayScheduleBlock = dayScheduleBlocks[i];
                         timeSchedule.timeCode[day].codeElement[i].startTime = (ushort)
                                ((dayScheduleBlock.StartHour.Hour * 60) + dayScheduleBlock.StartHour.Minute);
                         timeSchedule.timeCode[day].codeElement[i].endTime = (ushort)
