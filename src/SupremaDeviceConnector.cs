@@ -527,8 +527,7 @@ namespace SupremaDeviceConnector
         {
             try
             {
-                DataTable result = ReadUser((uint)dwEnrollNumber);
-                return result;
+                return ReadUser((uint)dwEnrollNumber);
             }
             catch (Exception)
             {
@@ -777,14 +776,10 @@ namespace SupremaDeviceConnector
                     return _supremaServer.FirmwareVersion(_ip);
                 }
 
-                string _firmwareVersion = string.Empty;
-
                 IntPtr info = Marshal.AllocHGlobal(Marshal.SizeOf(typeof (BSSysInfoConfig)));
                 int result = BSSDK.BS_ReadSysInfoConfig(_handle, info);
 
-                BSSysInfoConfig sysInfo = new BSSysInfoConfig();
-
-                sysInfo = (BSSysInfoConfig) Marshal.PtrToStructure(info, typeof (BSSysInfoConfig));
+                BSSysInfoConfig sysInfo = (BSSysInfoConfig) Marshal.PtrToStructure(info, typeof (BSSysInfoConfig));
 
                 Marshal.FreeHGlobal(info);
 
@@ -793,9 +788,7 @@ namespace SupremaDeviceConnector
                     throw new Exception();
                 }
 
-                _firmwareVersion = Encoding.ASCII.GetString(sysInfo.firmwareVersion).Trim('\0');
-
-                return _firmwareVersion;
+                return Encoding.ASCII.GetString(sysInfo.firmwareVersion).Trim('\0');
             }
             catch
             {
@@ -999,10 +992,8 @@ namespace SupremaDeviceConnector
                 dateTimes.Add(startTime3);
                 dateTimes.Add(stopTime3);
                 
-                int[] holidays = new int[2];
-
                 BSTimeScheduleEx timeSchedule = new BSTimeScheduleEx();
-                timeSchedule.holiday = holidays;
+                timeSchedule.holiday = new int[2];
                 timeSchedule.name = new byte[30];
                 timeSchedule.timeCode = new BSTimeCodeEx[9];
 
@@ -1382,8 +1373,6 @@ namespace SupremaDeviceConnector
             try
             {
                 byte[] mainTemplate = new byte[TEMPLATE_SIZE * NUMBER_OF_SCANS];
-                string error = string.Empty;
-
                 byte[] template = new byte[TEMPLATE_SIZE];
 
                 int result = 0;
@@ -1427,12 +1416,8 @@ namespace SupremaDeviceConnector
                         _supremaServer.startService();
                     }
 
-                    template = _supremaServer.StartEnroll(_ip, userId, fingerID);
-
-                    return template;
+                    return _supremaServer.StartEnroll(_ip, userId, fingerID);
                 }
-
-                string error = string.Empty;
 
                 byte[] buff = new byte[TEMPLATE_SIZE];
 
@@ -1679,10 +1664,8 @@ namespace SupremaDeviceConnector
 
                 int res = BSSDK.BS_DeleteTimeScheduleEx(_handle, timeZoneNumber);
 
-                int[] holidays = new int[2];
-
                 BSTimeScheduleEx timeSchedule = new BSTimeScheduleEx();
-                timeSchedule.holiday = holidays;
+                timeSchedule.holiday = new int[2];
                 timeSchedule.name = new byte[30];
                 timeSchedule.timeCode = new BSTimeCodeEx[9];
 
