@@ -347,11 +347,11 @@ namespace SupremaDeviceConnector
                     return _supremaServer.SetDeviceTime(_ip, timeZoneGMT);
                 }
 
-                int dateTimeNow = (int)((DateTime.Now.Ticks - new System.DateTime(1970, 1, 1).Ticks) / 10000000);
+                int dateTimeNow = (int)((DateTime.Now.Ticks - new System.DateTime(1970, 1, 1).Ticks) / TimeSpan.TicksPerSecond);
 
                 if (timeZoneGMT > 12 || timeZoneGMT < -12)
                 {
-                    dateTimeNow = (int)((DateTime.Now.Ticks - new System.DateTime(1970, 1, 1).Ticks) / 10000000);
+                    dateTimeNow = (int)((DateTime.Now.Ticks - new System.DateTime(1970, 1, 1).Ticks) / TimeSpan.TicksPerSecond);
                 }
                 else
                 {
@@ -362,7 +362,7 @@ namespace SupremaDeviceConnector
                                                             DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second);
 
                     localTime = localTime.AddHours(timeZoneGMT - utcOffset.Hours);
-                    dateTimeNow = (int)((localTime.Ticks - new System.DateTime(1970, 1, 1).Ticks) / 10000000);
+                    dateTimeNow = (int)((localTime.Ticks - new System.DateTime(1970, 1, 1).Ticks) / TimeSpan.TicksPerSecond);
                 }
 
                 int result = BSSDK.BS_SetTime(_handle, dateTimeNow);
@@ -860,7 +860,7 @@ namespace SupremaDeviceConnector
                                      new System.IntPtr(templateBuffer.ToInt64() + (i * Marshal.SizeOf(typeof(BSLogRecord)))),
                                  typeof(BSLogRecord));
 
-                    if (logData.userID > 0 && logData.userID < 2147483647)
+                    if (logData.userID > 0 && logData.userID < int.MaxValue)
                     {
                         System.DateTime date = new System.DateTime(1970, 1, 1).AddSeconds(logData.eventTime);
 
@@ -1876,7 +1876,7 @@ namespace SupremaDeviceConnector
                 BSAccessGroupEx group = new BSAccessGroupEx();
 
                 group.groupID = groupId;
-                group.name = System.Text.Encoding.Unicode.GetBytes("AccessGroup_" + groupId);
+                group.name = System.Text.Encoding.Unicode.GetBytes(ACCESS_GROUP_NAME + "_" + groupId);
                 group.numOfReader = 1;
 
                 group.readerID = new uint[32];
