@@ -71,7 +71,7 @@ namespace SupremaDeviceConnector
 
             if (result != 0)
             {
-                IntPtr templateBuffer = Marshal.AllocHGlobal(result * Marshal.SizeOf(typeof(BSAccessGroupEx)));
+                IntPtr groupBuffer = Marshal.AllocHGlobal(result * Marshal.SizeOf(typeof(BSAccessGroupEx)));
 
                 for (int i = 0; i < result; ++i)
                 {
@@ -92,7 +92,7 @@ namespace SupremaDeviceConnector
                     CreateGroup(-1);
                 }
                 
-                Marshal.FreeHGlobal(templateBuffer);
+                Marshal.FreeHGlobal(groupBuffer);
             }
             else
             {
@@ -571,13 +571,13 @@ namespace SupremaDeviceConnector
 
                 BSUserHdrEx[] userStoreList = new BSUserHdrEx[numOfUsers];
 
-                IntPtr templateBuffer = Marshal.AllocHGlobal(numOfUsers * Marshal.SizeOf(typeof(BSUserHdrEx)));
+                IntPtr userBuffer = Marshal.AllocHGlobal(numOfUsers * Marshal.SizeOf(typeof(BSUserHdrEx)));
 
-                result = BSSDK.BS_GetAllUserInfoEx(_handle, templateBuffer, ref numOfUsers);
+                result = BSSDK.BS_GetAllUserInfoEx(_handle, userBuffer, ref numOfUsers);
 
                 if (result != 0 && result != -306)
                 {
-                    Marshal.FreeHGlobal(templateBuffer);
+                    Marshal.FreeHGlobal(userBuffer);
                     base.LogMessage("Error BSSDK.BSSDK.BS_GetAllUserInfoEx, result: " + result);
                     throw new Exception();
                 }
@@ -586,7 +586,7 @@ namespace SupremaDeviceConnector
                 {
                     userStoreList[i] =
                              (BSUserHdrEx)Marshal.PtrToStructure(
-                                 new System.IntPtr(templateBuffer.ToInt64() + (i * Marshal.SizeOf(typeof(BSUserHdrEx)))),
+                                 new System.IntPtr(userBuffer.ToInt64() + (i * Marshal.SizeOf(typeof(BSUserHdrEx)))),
                                  typeof(BSUserHdrEx));
 
                     finger = GetUserTemplates(userStoreList[i].ID, userStoreList[i].numOfFinger);
@@ -629,7 +629,7 @@ namespace SupremaDeviceConnector
                         );
                 }
 
-                Marshal.FreeHGlobal(templateBuffer);
+                Marshal.FreeHGlobal(userBuffer);
 
                 StartRealTimeReads();
 
@@ -826,11 +826,11 @@ namespace SupremaDeviceConnector
                 }
 
 
-                IntPtr templateBuffer = Marshal.AllocHGlobal(logCount * Marshal.SizeOf(typeof(BSLogRecord)));
+                IntPtr logBuffer = Marshal.AllocHGlobal(logCount * Marshal.SizeOf(typeof(BSLogRecord)));
 
                 do
                 {
-                    IntPtr pointer = new IntPtr(templateBuffer.ToInt64() + (totalLogCount * Marshal.SizeOf(typeof(BSLogRecord))));
+                    IntPtr pointer = new IntPtr(logBuffer.ToInt64() + (totalLogCount * Marshal.SizeOf(typeof(BSLogRecord))));
 
                     if (totalLogCount == 0)
                     {        
@@ -845,7 +845,7 @@ namespace SupremaDeviceConnector
                     {
                         base.LogMessage("Error BS_ReadLog or BS_ReadNextLog: " + result);
 
-                        Marshal.FreeHGlobal(templateBuffer);
+                        Marshal.FreeHGlobal(logBuffer);
                         throw new Exception();
                     }
 
@@ -857,7 +857,7 @@ namespace SupremaDeviceConnector
                 {
                     BSLogRecord logData =
                                  (BSLogRecord)Marshal.PtrToStructure(
-                                     new System.IntPtr(templateBuffer.ToInt64() + (i * Marshal.SizeOf(typeof(BSLogRecord)))),
+                                     new System.IntPtr(logBuffer.ToInt64() + (i * Marshal.SizeOf(typeof(BSLogRecord)))),
                                  typeof(BSLogRecord));
 
                     if (logData.userID > 0 && logData.userID < int.MaxValue)
@@ -877,7 +877,7 @@ namespace SupremaDeviceConnector
 
                 }
 
-                Marshal.FreeHGlobal(templateBuffer);
+                Marshal.FreeHGlobal(logBuffer);
 
                 return log;
             }
@@ -1024,12 +1024,12 @@ namespace SupremaDeviceConnector
                     j = 0;
                 }
 
-                IntPtr templateBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(BSTimeScheduleEx)));
-                Marshal.StructureToPtr(timeSchedule, templateBuffer, true);
+                IntPtr scheduleBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(BSTimeScheduleEx)));
+                Marshal.StructureToPtr(timeSchedule, scheduleBuffer, true);
 
-                result = BSSDK.BS_AddTimeScheduleEx(_handle, templateBuffer);
+                result = BSSDK.BS_AddTimeScheduleEx(_handle, scheduleBuffer);
 
-                Marshal.FreeHGlobal(templateBuffer);
+                Marshal.FreeHGlobal(scheduleBuffer);
 
                 if (result != 0)
                 {
@@ -1699,12 +1699,12 @@ namespace SupremaDeviceConnector
                     }
                 }
 
-                IntPtr templateBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(BSTimeScheduleEx)));
-                Marshal.StructureToPtr(timeSchedule, templateBuffer, true);
+                IntPtr scheduleBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(BSTimeScheduleEx)));
+                Marshal.StructureToPtr(timeSchedule, scheduleBuffer, true);
 
-                res = BSSDK.BS_AddTimeScheduleEx(_handle, templateBuffer);
+                res = BSSDK.BS_AddTimeScheduleEx(_handle, scheduleBuffer);
 
-                Marshal.FreeHGlobal(templateBuffer);
+                Marshal.FreeHGlobal(scheduleBuffer);
 
                 if (res != 0)
                 {
